@@ -3321,7 +3321,8 @@ namespace DsPlayer
 
 					this.graph.RemoveFilter(source);
 					DshowUtil.CreateAndAddFilter(graph, dshow_filter_guid, DSNP.SOURCE, out source);
-					Marshal.ReleaseComObject(source);
+					if (Marshal.IsComObject(source))
+						Marshal.ReleaseComObject(source);
 					source = null;
 				}
 
@@ -3365,7 +3366,8 @@ namespace DsPlayer
 					// build and graph are casts of the same FilterGraph object, so this final
 					// release also releases the RCW that graph refers to. graph is only cleared
 					// below and must not be used after this point.
-					Marshal.FinalReleaseComObject(build);
+					if (Marshal.IsComObject(build))
+						Marshal.FinalReleaseComObject(build);
 					build = null;
 				}
 
