@@ -84,7 +84,6 @@ namespace DsPlayer
 
 			this.playerPanel = new Panel();
 			this.Controls.Add(this.playerPanel);
-			this.playerPanel.Dock = DockStyle.Fill;
 
 			// The backend is chosen once here by whether DirectShowLib sits next to the
 			// executable. Every member below forwards to that one backend, and the other stays
