@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows functions that DsPlayer imports from kernel32.dll and user32.dll.
- * The build compiles it into libkernel32.so and libuser32.so beside DsPlayer.dll, where Mono
- * looks first for those two DLLs.
+ * The build compiles it into libkernel32.so and copies that to libuser32.so, both beside
+ * DsPlayer.dll, where Mono looks first for those two DLLs.
  *
  * QueryPerformanceCounter/QueryPerformanceFrequency: the monotonic clock, counted in nanoseconds.
  * SendMessage/SendMessageA: the message goes at once to the window's WndProc, through the
@@ -10,9 +10,6 @@
  */
 #include <stdint.h>
 #include <time.h>
-#include <mono/jit/jit.h>
-#include <mono/metadata/appdomain.h>
-#include <mono/metadata/assembly.h>
 #include <mono/metadata/class.h>
 #include <mono/metadata/image.h>
 #include <mono/metadata/object.h>
