@@ -254,46 +254,46 @@ namespace DirectShowLib
 			return null;
 		}
 
+		// Calls the graph's first renderer of that kind; E_NOINTERFACE without one.
+		private int Forward<T>(Func<T, int> call) where T : class
+		{
+			T renderer = this.Renderer<T>();
+			return (renderer == null) ? HResult.E_NOINTERFACE : call(renderer);
+		}
+
 		public int put_Visible(OABool Visible)
 		{
-			IVideoWindow w = this.Renderer<IVideoWindow>();
-			return (w == null) ? HResult.E_NOINTERFACE : w.put_Visible(Visible);
+			return this.Forward<IVideoWindow>(w => w.put_Visible(Visible));
 		}
 
 		public int put_WindowStyle(WindowStyle WindowStyle)
 		{
-			IVideoWindow w = this.Renderer<IVideoWindow>();
-			return (w == null) ? HResult.E_NOINTERFACE : w.put_WindowStyle(WindowStyle);
+			return this.Forward<IVideoWindow>(w => w.put_WindowStyle(WindowStyle));
 		}
 
 		public int put_WindowState(WindowState WindowState)
 		{
-			IVideoWindow w = this.Renderer<IVideoWindow>();
-			return (w == null) ? HResult.E_NOINTERFACE : w.put_WindowState(WindowState);
+			return this.Forward<IVideoWindow>(w => w.put_WindowState(WindowState));
 		}
 
 		public int put_Owner(IntPtr Owner)
 		{
-			IVideoWindow w = this.Renderer<IVideoWindow>();
-			return (w == null) ? HResult.E_NOINTERFACE : w.put_Owner(Owner);
+			return this.Forward<IVideoWindow>(w => w.put_Owner(Owner));
 		}
 
 		public int put_MessageDrain(IntPtr Drain)
 		{
-			IVideoWindow w = this.Renderer<IVideoWindow>();
-			return (w == null) ? HResult.E_NOINTERFACE : w.put_MessageDrain(Drain);
+			return this.Forward<IVideoWindow>(w => w.put_MessageDrain(Drain));
 		}
 
 		public int SetWindowForeground(OABool Focus)
 		{
-			IVideoWindow w = this.Renderer<IVideoWindow>();
-			return (w == null) ? HResult.E_NOINTERFACE : w.SetWindowForeground(Focus);
+			return this.Forward<IVideoWindow>(w => w.SetWindowForeground(Focus));
 		}
 
 		public int SetWindowPosition(int Left, int Top, int Width, int Height)
 		{
-			IVideoWindow w = this.Renderer<IVideoWindow>();
-			return (w == null) ? HResult.E_NOINTERFACE : w.SetWindowPosition(Left, Top, Width, Height);
+			return this.Forward<IVideoWindow>(w => w.SetWindowPosition(Left, Top, Width, Height));
 		}
 
 		public int get_AvgTimePerFrame(out double pAvgTimePerFrame)
@@ -305,14 +305,12 @@ namespace DirectShowLib
 
 		public int SetSourcePosition(int Left, int Top, int Width, int Height)
 		{
-			IBasicVideo v = this.Renderer<IBasicVideo>();
-			return (v == null) ? HResult.E_NOINTERFACE : v.SetSourcePosition(Left, Top, Width, Height);
+			return this.Forward<IBasicVideo>(v => v.SetSourcePosition(Left, Top, Width, Height));
 		}
 
 		public int SetDestinationPosition(int Left, int Top, int Width, int Height)
 		{
-			IBasicVideo v = this.Renderer<IBasicVideo>();
-			return (v == null) ? HResult.E_NOINTERFACE : v.SetDestinationPosition(Left, Top, Width, Height);
+			return this.Forward<IBasicVideo>(v => v.SetDestinationPosition(Left, Top, Width, Height));
 		}
 
 		public int GetVideoSize(out int pWidth, out int pHeight)
@@ -330,8 +328,7 @@ namespace DirectShowLib
 
 		public int put_Volume(int lVolume)
 		{
-			IBasicAudio a = this.Renderer<IBasicAudio>();
-			return (a == null) ? HResult.E_NOINTERFACE : a.put_Volume(lVolume);
+			return this.Forward<IBasicAudio>(a => a.put_Volume(lVolume));
 		}
 	}
 }
