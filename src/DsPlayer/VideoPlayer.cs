@@ -3676,7 +3676,7 @@ namespace DsPlayer
 						if (this.vRender != null)
 						{
 							hr = this.graph.AddFilter(this.vRender, null);
-							Log.Write("Play :  [{0}] グラフ登録 : {0:X8}", V_RENDERER, hr);
+							Log.Write("Play :  [{0}] グラフ登録 : {1:X8}", V_RENDERER, hr);
 							Log.Write("Play :  ビデオレンダラ 生成完了");
 						}
 						else
@@ -3728,7 +3728,7 @@ namespace DsPlayer
 									// video plays without audio.
 									this.aRender = new DSoundRender() as IBaseFilter;
 									hr = this.graph.AddFilter(this.aRender, A_RENDERER);
-									Log.Write("Play :  [{0}] グラフ登録 : {0:X8}", A_RENDERER, hr);
+									Log.Write("Play :  [{0}] グラフ登録 : {1:X8}", A_RENDERER, hr);
 									Log.Write("Play :  主オーディオレンダラ 生成完了");
 								}
 								catch (Exception e)
@@ -3739,7 +3739,7 @@ namespace DsPlayer
 									{
 										this.aRender = new AudioRender() as IBaseFilter;
 										hr = this.graph.AddFilter(this.aRender, A_SUB_RENDERER);
-										Log.Write("Play :  [{0}] グラフ登録 : {0:X8}", A_SUB_RENDERER, hr);
+										Log.Write("Play :  [{0}] グラフ登録 : {1:X8}", A_SUB_RENDERER, hr);
 										Log.Write("Play :  副オーディオレンダラ 生成完了");
 									}
 									catch (Exception e2)
