@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.IO.Compression;
 using System.Globalization;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace MPlayer_FormVer
@@ -29,8 +30,8 @@ namespace MPlayer_FormVer
                 DataContractSerializer serializer = new DataContractSerializer(typeof(Settings));
                 using (FileStream fs = File.OpenRead(xmlFilePath))
                 {
-                    // DataContractSerializer does not run the Settings constructor, so any member
-                    // missing from the file stays 0, false or null rather than taking its default.
+                    // DataContractSerializer does not run the Settings constructor; Settings takes
+                    // its defaults in OnDeserializing, so a member missing from the file keeps them.
                     sp = (Settings)serializer.ReadObject(fs);
                 }
             }
@@ -84,8 +85,8 @@ namespace MPlayer_FormVer
         public class Settings
         {
             /// <summary>
-            /// These readonly defaults are set only when the constructor runs, so after a
-            /// successful ReadXml they read as 0 or false.
+            /// These readonly defaults are set when the constructor runs, and copied in by
+            /// OnDeserializing before a read.
             /// </summary>
             public readonly int DefaultDebugOut;
             public readonly int DefaultVRender;
@@ -112,6 +113,18 @@ namespace MPlayer_FormVer
                 Volume = DefaultVolume;
                 DebugOut = DefaultDebugOut;
                 VRender = DefaultVRender;
+            }
+
+            // DataContractSerializer makes the object without the constructor: take every field
+            // of a new Settings first, so what the file lacks keeps its default.
+            [OnDeserializing]
+            private void OnDeserializing(StreamingContext context)
+            {
+                Settings defaults = new Settings();
+                foreach (FieldInfo field in typeof(Settings).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    field.SetValue(this, field.GetValue(defaults));
+                }
             }
 
             [DataMember]

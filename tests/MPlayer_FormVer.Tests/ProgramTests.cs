@@ -146,6 +146,12 @@ namespace MPlayer_FormVer.Tests
 					parser.ReadXml(ref read);
 					SameMembers(written, read);
 
+					// A file from an older version: what it lacks keeps the defaults.
+					File.WriteAllText(Path.Combine(folder, "settings.xml"), "<XmlParser.Settings xmlns=\"http://schemas.datacontract.org/2004/07/MPlayer_FormVer\"><Volume>30</Volume></XmlParser.Settings>");
+					parser.ReadXml(ref read);
+					SameMembers(new XmlParser.Settings { Volume = 30 }, read);
+					Assert.Equal(13, read.DefaultMapZoomLV);
+
 					File.WriteAllText(Path.Combine(folder, "settings.xml"), "<XmlParser.Settings");
 					parser.ReadXml(ref read);
 					SameMembers(new XmlParser.Settings(), read);
