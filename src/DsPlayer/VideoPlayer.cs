@@ -1074,6 +1074,13 @@ namespace DsPlayer
 			// デストラクタ
 			~QTLP()
 			{
+				Dispose(false);
+			}
+			/// <summary>
+			/// Also called from the finalizer with false, as in DSNP.
+			/// </summary>
+			protected override void Dispose(bool disposing)
+			{
 				// Raises btimerStop before stopping the timer, so a tick already running does not
 				// restart it.
 				btimerStop = true;
@@ -1081,6 +1088,11 @@ namespace DsPlayer
 				timer.Dispose();
 				FreeResource();
 				playList.Clear();
+				// The full-screen window's message filter would keep this player alive.
+				Application.RemoveMessageFilter(fullWnd);
+				fullWnd.Dispose();
+
+				base.Dispose(disposing);
 			}
 			public double MediaLength
 			{
@@ -2188,7 +2200,7 @@ namespace DsPlayer
 
 				string strFile = Path.GetFullPath(filePath_);
 				string strTempPath = Path.GetTempPath();
-				string strOutPath = Path.Combine(strTempPath, "temp_" + DateTime.Now.ToString("HHMMssff") + ".BMP");
+				string strOutPath = Path.Combine(strTempPath, "temp_" + DateTime.Now.ToString("HHmmssff") + ".BMP");
 
 				// ffmpegで	画像ファイルを取得する。
 				// ffmpegのオプションは-ss 45.0 で45秒の場所を指定し -vframes 1 でフレーム1個を -i で入力を指定する。
@@ -2211,9 +2223,11 @@ namespace DsPlayer
 				// ファイルを読んでイメージで返す。
 				try
 				{
+					// A copy: an image read from a stream needs that stream open as long as it lives.
 					using (FileStream fs = File.OpenRead(strOutPath))
+					using (Image read = Image.FromStream(fs))
 					{
-						img = Image.FromStream(fs);
+						img = new Bitmap(read);
 						if (reversed_)
 							img.RotateFlip(RotateFlipType.RotateNoneFlipX);
 					}
@@ -2573,6 +2587,9 @@ namespace DsPlayer
 				FreeResource();
 
 				playList.Clear();
+				// The full-screen window's message filter would keep this player alive.
+				Application.RemoveMessageFilter(fullWnd);
+				fullWnd.Dispose();
 
 				base.Dispose(disposing);
 			}
@@ -3434,7 +3451,7 @@ namespace DsPlayer
 					// 2013/09/01 8倍速以下では音を再生してみる
 					if (speed < skipForwardSpeed)
 					{
-						this.basicAudio.put_Volume((int)(audioVolume * 100));
+						this.basicAudio.put_Volume((int)(db * 100));
 					}
 					else
 					{
@@ -3849,7 +3866,7 @@ namespace DsPlayer
 					// ここに指定したハンドルにグラフイベントが送られてくる
 					mediaEvent.SetNotifyWindow(this.Handle, (int)DSNP.WM.WM_GRAPHNOTIFY, IntPtr.Zero);
 
-					SetVolumeDecibel(-10000.0);
+					SetVolumeDecibel(-100.0);
 
 					Rate = speed;
 
@@ -3980,9 +3997,13 @@ namespace DsPlayer
 						ms.Write(dst, 0, dst.Length);
 						ms.Write(src, 0, src.Length);
 						ms.Seek(0, SeekOrigin.Begin);
-						Image newImage = Image.FromStream(ms);
+						// A copy: an image read from a stream needs that stream open as long as it lives.
+						using (Image read = Image.FromStream(ms))
+						{
+							Image newImage = new Bitmap(read);
 
-						return newImage;
+							return newImage;
+						}
 					}
 				}
 				catch (Exception e)
@@ -4011,7 +4032,7 @@ namespace DsPlayer
 
 				string strFile = Path.GetFullPath(filePath_);
 				string strTempPath = Path.GetTempPath();
-				string strOutPath = Path.Combine(strTempPath, "temp_" + DateTime.Now.ToString("HHMMssff") + ".BMP");
+				string strOutPath = Path.Combine(strTempPath, "temp_" + DateTime.Now.ToString("HHmmssff") + ".BMP");
 
 				// ffmpegで	画像ファイルを取得する。
 				// ffmpegのオプションは-ss 45.0 で45秒の場所を指定し -vframes 1 でフレーム1個を -i で入力を指定する。
@@ -4032,9 +4053,11 @@ namespace DsPlayer
 				// ファイルを読んでイメージで返す。
 				try
 				{
+					// A copy: an image read from a stream needs that stream open as long as it lives.
 					using (FileStream fs = File.OpenRead(strOutPath))
+					using (Image read = Image.FromStream(fs))
 					{
-						img = Image.FromStream(fs);
+						img = new Bitmap(read);
 						if (reversed_)
 							img.RotateFlip(RotateFlipType.RotateNoneFlipX);
 					}

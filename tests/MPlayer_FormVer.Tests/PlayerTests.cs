@@ -491,6 +491,24 @@ namespace MPlayer_FormVer.Tests
 					h.Player.Dispose();
 					Assert.True(backend.IsDisposed);
 				}
+
+				// Without DirectShowLib beside the program the player takes QTLP, whose Dispose frees it too.
+				string dll = Path.Combine(Application.StartupPath, "DirectShowLib-2005.dll");
+				File.Move(dll, dll + ".off");
+				try
+				{
+					using (Host h = new Host(Clips.A))
+					{
+						VideoPlayer.QTLP backend = Assert.IsType<VideoPlayer.QTLP>(h.Backend);
+						h.Player.Dispose();
+						Assert.True(backend.IsDisposed);
+						Assert.Equal(0, backend.Count);
+					}
+				}
+				finally
+				{
+					File.Move(dll + ".off", dll);
+				}
 			});
 		}
 	}
