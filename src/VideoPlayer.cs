@@ -888,8 +888,8 @@ public class VideoPlayer : Form
             mediaPlayer.Visible = true;
             mediaPlayer.BringToFront();
 
-            // The filter stays registered for the life of the application, so full-screen exit and
-            // double-click forwarding work from any window.
+            // The filter stays registered until the player is disposed, so full-screen exit works
+            // from any window.
             Application.AddMessageFilter(this);
 
             this.control = control;
@@ -900,9 +900,19 @@ public class VideoPlayer : Form
 
         ~WMPlayer()
         {
+            Dispose(false);
+        }
+        /// <summary>
+        /// Also called from the finalizer with false. Dispose suppresses the finalizer, so the
+        /// timer and the message filter are released here.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
             timer.Stop();
             playList.Clear();
             timer.Dispose();
+            Application.RemoveMessageFilter(this);
+            base.Dispose(disposing);
         }
 
 
@@ -1140,10 +1150,10 @@ public class VideoPlayer : Form
                     return true;
                 }
             }
-            // Outside full screen, a double click is swallowed and re-sent to the host control.
-            // The 9999 wParam and lParam match what the outer form sends, not a real click
-            // position.
-            if (m.Msg == (int)WM.WM_LBUTTONDBLCLK && !mediaPlayer.fullScreen)
+            // Outside full screen, a double click on the video is swallowed and re-sent to the host
+            // control. The 9999 wParam and lParam match what the outer form sends, not a real
+            // click position.
+            if (m.Msg == (int)WM.WM_LBUTTONDBLCLK && !mediaPlayer.fullScreen && this.Contains(Control.FromChildHandle(m.HWnd)))
             {
                 SendMessage((int)control.Handle, (int)WM.WM_LBUTTONDBLCLK, 9999, 9999);
                 return true;
@@ -1286,11 +1296,12 @@ public class VideoPlayer : Form
             if (mediaPlayer.playState != WMPLib.WMPPlayState.wmppsPaused)
             {
                 mediaPlayer.Ctlcontrols.pause();
-                ((WMPLib.IWMPControls2)mediaPlayer.Ctlcontrols).step(1);
+                // step goes only forward, so the step back is a seek, as below.
+                mediaPlayer.Ctlcontrols.currentPosition = Math.Max(0, mediaPlayer.Ctlcontrols.currentPosition - 1.0 / mediaPlayer.network.encodedFrameRate);
             }
             else
             {
-                double time = 1 / mediaPlayer.network.encodedFrameRate;
+                double time = 1.0 / mediaPlayer.network.encodedFrameRate;
                 ((WMPLib.IWMPControls2)mediaPlayer.Ctlcontrols).currentPosition = Math.Max(0, mediaPlayer.Ctlcontrols.currentPosition - time);
             }
         }
