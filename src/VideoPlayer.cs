@@ -978,11 +978,11 @@ public class VideoPlayer : Form
         {
             get
             {
-                return this.GetVolumePercenTage();
+                return this.GetVolumePercentage();
             }
             set
             {
-                SetVolumePercenTage(value);
+                SetVolumePercentage(value);
             }
         }
         /// <summary>
@@ -1199,11 +1199,11 @@ public class VideoPlayer : Form
         /// <summary>
         /// The control takes an int from 0 to 100, so fractions are dropped: 55.9 becomes 55.
         /// </summary>
-        public void SetVolumePercenTage(double percent)
+        public void SetVolumePercentage(double percent)
         {
             this.mediaPlayer.settings.volume = (int)percent;
         }
-        public double GetVolumePercenTage()
+        public double GetVolumePercentage()
         {
             return this.mediaPlayer.settings.volume;
         }

@@ -1028,7 +1028,7 @@ namespace DsPlayer
 
 			bool btimerStop;
 
-			REPEATMODE repleat;
+			REPEATMODE repeat;
 			private double skipForwardSpeed = 8.0;  // 8倍速以上にしたら特殊なことが行われ通常早見したことにはならないので それ以上のスピードでは早見機能を使用しない。
 
 			// コンストラクタ
@@ -1198,8 +1198,8 @@ namespace DsPlayer
 			}
 			public double Volume
 			{
-				get { return GetVolumePercenTage(); }			// 音量(%)
-				set { SetVolumePercenTage(value); }
+				get { return GetVolumePercentage(); }			// 音量(%)
+				set { SetVolumePercentage(value); }
 			}
 			public List<string> PlayList
 			{
@@ -1302,11 +1302,11 @@ namespace DsPlayer
 			{
 				get
 				{
-					return repleat;
+					return repeat;
 				}
 				set
 				{
-					repleat = value;
+					repeat = value;
 				}
 			}
 
@@ -1818,7 +1818,7 @@ namespace DsPlayer
 				control.Visible = (state == PLAYSTATE.PAUSED || state == PLAYSTATE.PLAYING);
 			}
 
-			private void SetVolumePercenTage(double percent)
+			private void SetVolumePercentage(double percent)
 			{
 				if (percent < 0.0 || percent > 100.0)
 					return;
@@ -1856,7 +1856,7 @@ namespace DsPlayer
 				}
 
 			}
-			private double GetVolumePercenTage()
+			private double GetVolumePercentage()
 			{
 				double db = this.audioVolume;
 				if (db <= -100.0)
@@ -1928,7 +1928,7 @@ namespace DsPlayer
 							// 再生するリストにメディアが存在しない場合
 							SendMessage(Handle.ToInt32(), (int)QTLP.WM.WM_MEDIASTOP, 9999, LPARAM_LIST_LAST);
 							Log.Write("Timer_Tick :  QTLP send MediaStop message (last file)");
-							switch (repleat)
+							switch (repeat)
 							{
 								case REPEATMODE.ALL_REPEAT:
 									Play(0, 0.0);
@@ -1947,7 +1947,7 @@ namespace DsPlayer
 							// 再生するメディアファイルを取得する前に再生を終了する。
 							SendMessage(Handle.ToInt32(), (int)QTLP.WM.WM_MEDIASTOP, 9999, LPARAM_FILE_LAST);
 							Log.Write("Timer_Tick :  QTLP send MediaStop message (next file)");
-							switch (repleat)
+							switch (repeat)
 							{
 								case REPEATMODE.ALL:
 								case REPEATMODE.ALL_REPEAT:
@@ -2831,12 +2831,12 @@ namespace DsPlayer
 					if (this.basicVideo == null)
 						return 0.0;
 
-					double dframRate;
-					int hr = this.basicVideo.get_AvgTimePerFrame(out dframRate);
+					double dTimePerFrame;
+					int hr = this.basicVideo.get_AvgTimePerFrame(out dTimePerFrame);
 
 					if (hr == 0)
 					{
-						return dframRate;
+						return dTimePerFrame;
 					}
 					else
 					{
@@ -3141,11 +3141,11 @@ namespace DsPlayer
 
 				double pos = this.PlayPosition;
 
-				double dFramRate;
+				double dTimePerFrame;
 				int hr;
-				if ((hr = this.basicVideo.get_AvgTimePerFrame(out dFramRate)) == 0)
+				if ((hr = this.basicVideo.get_AvgTimePerFrame(out dTimePerFrame)) == 0)
 				{
-					double d = PlayPosition + dFramRate;
+					double d = PlayPosition + dTimePerFrame;
 					// Snaps a sum that lands just below a whole second up onto it. At 30 fps a
 					// frame is about 0.033333 s, so 0.966667 plus one frame gives 0.99999...,
 					// which becomes exactly 1.0. Values just above a whole second are left alone.
@@ -3180,11 +3180,11 @@ namespace DsPlayer
 
 				double pos = this.PlayPosition;
 
-				double dFramRate;
+				double dTimePerFrame;
 				int hr;
-				if ((hr = this.basicVideo.get_AvgTimePerFrame(out dFramRate)) == 0)
+				if ((hr = this.basicVideo.get_AvgTimePerFrame(out dTimePerFrame)) == 0)
 				{
-					double d = PlayPosition - dFramRate;
+					double d = PlayPosition - dTimePerFrame;
 					// Mirror of the forward snap: a result within 0.0001 above a whole second is
 					// cut down to it. For example, 2.0333 minus 0.0333 becomes exactly 2.0.
 					double j = (Math.Abs(Math.Truncate(d) - d) <= 0.0001) ? Math.Truncate(d) : d;
@@ -3464,7 +3464,7 @@ namespace DsPlayer
 			/// Same stop-on-entry and restart-in-finally scheme as the other player, so ticks never
 			/// nest while Play or WaitState is running.
 			/// </summary>
-			private void Timer_Tick(object sende, EventArgs e)
+			private void Timer_Tick(object sender, EventArgs e)
 			{
 				timer.Stop();
 
