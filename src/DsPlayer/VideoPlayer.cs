@@ -627,11 +627,11 @@ namespace DsPlayer
 			{
 				Log.Write("Player restarted");
 
-				// 11 equals WM_SETREDRAW in the WM enum. wParam 0 stops the parent redrawing while
-				// playback resumes and 1 turns it back on, so the Refresh below repaints once.
-				SendMessage(parent_.Handle, 11, 0, 0);
+				// With WM_SETREDRAW, wParam 0 stops the parent redrawing while playback resumes and
+				// 1 turns it back on, so the Refresh below repaints once.
+				SendMessage(parent_.Handle, (int)WM.WM_SETREDRAW, 0, 0);
 				this.Suspended = false;
-				SendMessage(parent_.Handle, 11, 1, 0);
+				SendMessage(parent_.Handle, (int)WM.WM_SETREDRAW, 1, 0);
 
 				parent_.Refresh();
 
@@ -1783,7 +1783,7 @@ namespace DsPlayer
 			{
 				TimeCounter sw = new TimeCounter();
 				sw.Start();
-				double dtimeout = (double)timeOut * 0.001;
+				double dtimeout = timeOut * 0.001;
 				while (sw.ElapsedSec() < dtimeout)
 				{
 					if (this.GetState() == state)
@@ -1977,7 +1977,7 @@ namespace DsPlayer
 					// is 18.0. If now is 17.0, then 17.35 < 18.0 and it seeks, and the setter
 					// restarts the measurement from 18.0. If now is 17.8, no seek happens this
 					// tick.
-					targetPos = dLastTime + (sw.ElapsedSec() * (double)speed);
+					targetPos = dLastTime + (sw.ElapsedSec() * speed);
 					// Once the target passes duration - 0.05 the position is parked there.
 					// dLastTime then equals that value, so this test stops further seeks, and
 					// normal playback runs out the last 0.05 s into the end handling above.
@@ -2067,8 +2067,8 @@ namespace DsPlayer
 						// 動画ファイルの読み込み
 						filterGraphManager.RenderFile(path_);
 
-						QuartzTypeLib.IMediaControl a = this.mediaControl = filterGraphManager as QuartzTypeLib.IMediaControl;
-						if (a == null)
+						this.mediaControl = filterGraphManager as QuartzTypeLib.IMediaControl;
+						if (this.mediaControl == null)
 						{
 							Log.Write("Play :  mediaControlの生成に失敗");
 						}
@@ -2979,12 +2979,11 @@ namespace DsPlayer
 				if (state == PLAYSTATE.STOPPED || state == PLAYSTATE.UNLOAD)
 					return Size.Empty;
 
-				int hr;
 				int width, height;
 
 				// 動画ファイルサイズを取得する
 
-				hr = this.basicVideo.GetVideoSize(out width, out height);
+				this.basicVideo.GetVideoSize(out width, out height);
 
 				return new Size(width, height);
 			}
@@ -3139,8 +3138,6 @@ namespace DsPlayer
 				if (state == PLAYSTATE.PLAYING)
 					Pause();
 
-				double pos = this.PlayPosition;
-
 				double dTimePerFrame;
 				int hr;
 				if ((hr = this.basicVideo.get_AvgTimePerFrame(out dTimePerFrame)) == 0)
@@ -3149,8 +3146,7 @@ namespace DsPlayer
 					// Snaps a sum that lands just below a whole second up onto it. At 30 fps a
 					// frame is about 0.033333 s, so 0.966667 plus one frame gives 0.99999...,
 					// which becomes exactly 1.0. Values just above a whole second are left alone.
-					double j = (Math.Abs(Math.Ceiling(d) - d) <= 0.0001) ? Math.Ceiling(d) : d;
-					PlayPosition = j;
+					PlayPosition = (Math.Abs(Math.Ceiling(d) - d) <= 0.0001) ? Math.Ceiling(d) : d;
 
 					return true;
 				}
@@ -3178,8 +3174,6 @@ namespace DsPlayer
 				if (state == PLAYSTATE.PLAYING)
 					Pause();
 
-				double pos = this.PlayPosition;
-
 				double dTimePerFrame;
 				int hr;
 				if ((hr = this.basicVideo.get_AvgTimePerFrame(out dTimePerFrame)) == 0)
@@ -3187,8 +3181,7 @@ namespace DsPlayer
 					double d = PlayPosition - dTimePerFrame;
 					// Mirror of the forward snap: a result within 0.0001 above a whole second is
 					// cut down to it. For example, 2.0333 minus 0.0333 becomes exactly 2.0.
-					double j = (Math.Abs(Math.Truncate(d) - d) <= 0.0001) ? Math.Truncate(d) : d;
-					PlayPosition = j;
+					PlayPosition = (Math.Abs(Math.Truncate(d) - d) <= 0.0001) ? Math.Truncate(d) : d;
 
 					return true;
 				}
@@ -3399,7 +3392,7 @@ namespace DsPlayer
 				{
 					TimeCounter sw = new TimeCounter();
 					sw.Start();
-					double dtimeout = (double)timeOut * 0.001;
+					double dtimeout = timeOut * 0.001;
 					// Unlike the other player's WaitState, this loop does not pump messages. It
 					// blocks the UI thread for up to timeOut, then only logs; it never throws.
 					while (sw.ElapsedSec() < dtimeout)
@@ -3502,8 +3495,6 @@ namespace DsPlayer
 						return;
 
 					double now = PlayPosition;
-					double work;
-					this.mediaPosition.get_Rate(out work);
 					if (duration <= now)
 					{
 						if (currentIndex == playList.Count - 1)
@@ -3558,7 +3549,7 @@ namespace DsPlayer
 
 					// Same skimming rule; see the worked numbers in the other player. Each seek
 					// resets dLastTime and the stopwatch through the PlayPosition setter.
-					targetPos = dLastTime + (sw.ElapsedSec() * (double)speed);
+					targetPos = dLastTime + (sw.ElapsedSec() * speed);
 					if (dLastTime < (duration - SEEK_MARGIN))
 					{
 						if (targetPos <= (duration - SEEK_MARGIN))
@@ -3824,7 +3815,7 @@ namespace DsPlayer
 
 						// RenderFile で処理
 						// RenderFile でエラーな時
-						if (build.RenderFile((string)path_, (string)path_) != 0)
+						if (build.RenderFile(path_, path_) != 0)
 						{
 							// codec 等の取得失敗
 							Log.Write("Play :  RenderFile構築失敗: {0}", path_ + Environment.NewLine);
@@ -4000,9 +3991,7 @@ namespace DsPlayer
 						// A copy: an image read from a stream needs that stream open as long as it lives.
 						using (Image read = Image.FromStream(ms))
 						{
-							Image newImage = new Bitmap(read);
-
-							return newImage;
+							return new Bitmap(read);
 						}
 					}
 				}

@@ -215,12 +215,6 @@ namespace DirectShowLib
 			return HResult.S_OK;
 		}
 
-		public int get_Rate(out double pdRate)
-		{
-			pdRate = this.rate;
-			return HResult.S_OK;
-		}
-
 		public int put_Rate(double dRate)
 		{
 			if (dRate <= 0.0)

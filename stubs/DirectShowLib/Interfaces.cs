@@ -138,7 +138,6 @@ namespace DirectShowLib
 		int get_Duration(out double pLength);
 		int get_CurrentPosition(out double pllTime);
 		int put_CurrentPosition(double llTime);
-		int get_Rate(out double pdRate);
 		int put_Rate(double dRate);
 	}
 
