@@ -597,7 +597,7 @@ public class VideoPlayer : Form
     private static extern int SendMessage(int hwnd, int msg, int wParam, int lParam);
     #endregion
 
-    #region AppltoPrivate
+    #region 非公開関数
     //ダブルクリックをフォワード
     protected override void WndProc(ref Message m)
     {
