@@ -11,7 +11,7 @@ namespace MPlayer_FormVer.Tests
 		static readonly Guid Filters = new Guid("{083863F1-70DE-11D0-BD40-00A0C911CE86}");
 
 		[Fact]
-		public void L19_HelpersBuildAndInspectAGraph()
+		public void HelpersBuildAndInspectAGraph()
 		{
 			VideoPlayer.Log = new LogWriter(LogWriter.OUTPUT_DEST.NONE, Clips.Dir);
 			IFilterGraph graph = new FilterGraph() as IFilterGraph;

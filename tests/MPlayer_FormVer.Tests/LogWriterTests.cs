@@ -8,7 +8,7 @@ namespace MPlayer_FormVer.Tests
 	public class LogWriterTests
 	{
 		[Fact]
-		public void L17_LinesGoWhereTheDestinationSays()
+		public void LinesGoWhereTheDestinationSays()
 		{
 			string folder = Path.Combine(Clips.NewFolder(), "logs");
 			string file = Path.Combine(folder, "DsPlayer.log");

@@ -15,7 +15,7 @@ namespace MPlayer_FormVer.Tests
 		static extern int symlink(string target, string linkpath);
 
 		[Fact]
-		public void L1_PlaylistPlaysWithRealLengthAndEvents()
+		public void PlaylistPlaysWithRealLengthAndEvents()
 		{
 			Ui.Run(() =>
 			{
@@ -55,7 +55,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L2_PauseTogglesStopRewindsClearUnloads()
+		public void PauseTogglesStopRewindsClearUnloads()
 		{
 			Ui.Run(() =>
 			{
@@ -89,7 +89,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L3_SeekClampsToTheClip()
+		public void SeekClampsToTheClip()
 		{
 			Ui.Run(() =>
 			{
@@ -109,7 +109,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L4_FrameStepPausesAndSnapsToWholeSeconds()
+		public void FrameStepPausesAndSnapsToWholeSeconds()
 		{
 			Ui.Run(() =>
 			{
@@ -140,7 +140,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L5_NextSkipsEmptyEntriesAndPrevRestartsAfterOneSecond()
+		public void NextSkipsEmptyEntriesAndPrevRestartsAfterOneSecond()
 		{
 			Ui.Run(() =>
 			{
@@ -172,7 +172,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L6_RateSetsTheGraphBelowSkimmingAndSeeksAbove()
+		public void RateSetsTheGraphBelowSkimmingAndSeeksAbove()
 		{
 			Ui.Run(() =>
 			{
@@ -196,7 +196,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L7_VolumeIsPercentOverDecibels()
+		public void VolumeIsPercentOverDecibels()
 		{
 			Ui.Run(() =>
 			{
@@ -221,7 +221,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L8_VideoIsLetterboxedInTheSixteenByNinePanel()
+		public void VideoIsLetterboxedInTheSixteenByNinePanel()
 		{
 			Ui.Run(() =>
 			{
@@ -253,7 +253,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L9_FullScreenOpensAtZoomOneAndAClickRestores()
+		public void FullScreenOpensAtZoomOneAndAClickRestores()
 		{
 			Ui.Run(() =>
 			{
@@ -287,7 +287,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L10_RepeatModesAtTheEndOfAFile()
+		public void RepeatModesAtTheEndOfAFile()
 		{
 			Ui.Run(() =>
 			{
@@ -319,7 +319,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L11_PictureIsTheFrameCroppedAsDisplayed()
+		public void PictureIsTheFrameCroppedAsDisplayed()
 		{
 			Ui.Run(() =>
 			{
@@ -366,7 +366,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L12_MovingSuspendsAndResumesPlayback()
+		public void MovingSuspendsAndResumesPlayback()
 		{
 			Ui.Run(() =>
 			{
@@ -393,7 +393,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L13_RendererChoiceStopsAndAppliesOnTheNextLoad()
+		public void RendererChoiceStopsAndAppliesOnTheNextLoad()
 		{
 			Ui.Run(() =>
 			{
@@ -419,7 +419,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L14_AnUnreadableFileRaisesMediaErrorAndFreesTheGraph()
+		public void AnUnreadableFileRaisesMediaErrorAndFreesTheGraph()
 		{
 			Ui.Run(() =>
 			{
@@ -440,7 +440,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L15_DoubleClicksReachTheHost()
+		public void DoubleClicksReachTheHost()
 		{
 			Ui.Run(() =>
 			{
@@ -467,7 +467,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L16_DirectShowLibBesideTheProgramChoosesDsnp()
+		public void DirectShowLibBesideTheProgramChoosesDsnp()
 		{
 			Ui.Run(() =>
 			{
@@ -480,7 +480,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void L18_DisposeReleasesTheBackEnd()
+		public void DisposeReleasesTheBackEnd()
 		{
 			Ui.Run(() =>
 			{

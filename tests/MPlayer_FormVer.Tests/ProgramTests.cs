@@ -42,7 +42,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void P1_StartTakesTheSettingsAndPlaysTheFilesInOrder()
+		public void StartTakesTheSettingsAndPlaysTheFilesInOrder()
 		{
 			Ui.Run(() =>
 			{
@@ -74,7 +74,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void P2_CloseWritesTheVolumeAndKeepsTheRest()
+		public void CloseWritesTheVolumeAndKeepsTheRest()
 		{
 			Ui.Run(() =>
 			{
@@ -97,7 +97,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void P3_DraggingSuspendsAndADoubleClickGoesFullScreen()
+		public void DraggingSuspendsAndADoubleClickGoesFullScreen()
 		{
 			Ui.Run(() =>
 			{
@@ -128,7 +128,7 @@ namespace MPlayer_FormVer.Tests
 		}
 
 		[Fact]
-		public void S1_SettingsRoundTripAndFallBackToTheDefaults()
+		public void SettingsRoundTripAndFallBackToTheDefaults()
 		{
 			Ui.Run(() =>
 			{
